@@ -173,7 +173,7 @@ namespace nconv21
 
                 if (sOutputXMLFile == "")
                 {
-                    sFullOutputFileName = Path.GetDirectoryName(sDataFile) + "\\" + sOutputFileName + "_V21.xml";
+                    sFullOutputFileName = Path.Combine(Path.GetDirectoryName(sDataFile), sOutputFileName + "_V21.xml");
                 }
                 else
                 {
@@ -581,6 +581,13 @@ namespace nconv21
                     {
                         m_naaccrDataBuffer21[772].DataValue = sEODPrimaryTumor_V18;
                         m_naaccrDataBuffer21[400].DataValue = sPrimarySite_V18;
+                    }
+
+                    sEODPrimaryTumor_V18 = m_naaccrDataBuffer18[772].DataValue;
+                    if (EOD_Primary_Tumor_Appendix(m_naaccrDataBuffer18,
+                                                  ref sEODPrimaryTumor_V18))
+                    {
+                        m_naaccrDataBuffer21[772].DataValue = sEODPrimaryTumor_V18;
                     }
 
                     sEODPrimaryTumor_V18 = m_naaccrDataBuffer18[772].DataValue;
@@ -2210,7 +2217,7 @@ namespace nconv21
                         sOutputFileName = sOutputFileName.Substring(0, xmlPos);
                     }
                     string sFilePath = Path.GetDirectoryName(sDataFile);
-                    string sRecordTypeFileName = sFilePath + "\\" + sOutputFileName + "_" + item.Key + Path.GetExtension(sDataFile);
+                    string sRecordTypeFileName = Path.Combine(sFilePath, sOutputFileName + "_" + item.Key + Path.GetExtension(sDataFile));
                     if (File.Exists(sRecordTypeFileName))
                     {
                         DialogResult result = MessageBox.Show(sRecordTypeFileName + " already exists. Do you want to overwrite?", "", MessageBoxButtons.YesNo);
