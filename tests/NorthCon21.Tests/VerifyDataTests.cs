@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -12,19 +13,19 @@ namespace nconv21.Tests
 
         private bool VerifyData(string sDataFile, out string sMessages, params DialogResult[] aAnswers)
         {
-            using (MessageBoxAnswers answers = new MessageBoxAnswers(aAnswers))
-            {
-                bool bVerified = m_ncon.VerifyData(sDataFile, n => { });
-                sMessages = answers.AllText;
-                return bVerified;
-            }
+            return Answered(() => m_ncon.VerifyData(sDataFile, n => { }), out sMessages, aAnswers);
         }
 
         private bool VerifyForPrepPlus(string sDataFile, out string sMessages, params DialogResult[] aAnswers)
         {
+            return Answered(() => m_ncon.VerifyDataFile_ForPrepPlus(sDataFile, n => { }), out sMessages, aAnswers);
+        }
+
+        private static bool Answered(Func<bool> check, out string sMessages, DialogResult[] aAnswers)
+        {
             using (MessageBoxAnswers answers = new MessageBoxAnswers(aAnswers))
             {
-                bool bVerified = m_ncon.VerifyDataFile_ForPrepPlus(sDataFile, n => { });
+                bool bVerified = check();
                 sMessages = answers.AllText;
                 return bVerified;
             }
@@ -36,11 +37,8 @@ namespace nconv21.Tests
             string sDataFile = WriteFile("in.txt", Record(""), Record(""), Record(""));
             int iCallbacks = 0;
             string sMessages;
-            using (MessageBoxAnswers answers = new MessageBoxAnswers())
-            {
-                Assert.True(m_ncon.VerifyData(sDataFile, n => iCallbacks++));
-                sMessages = answers.AllText;
-            }
+
+            Assert.True(Answered(() => m_ncon.VerifyData(sDataFile, n => iCallbacks++), out sMessages, new DialogResult[0]));
 
             Assert.Equal(3, iCallbacks);
             Assert.StartsWith("No inconsistencies found", sMessages);
