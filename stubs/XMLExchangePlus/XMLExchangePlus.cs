@@ -28,7 +28,7 @@ namespace XMLExchangePlus
     /// </summary>
     public class NAACCRDictionary
     {
-        private const string NAACCR_NAMESPACE = "http://naaccr.org/naaccrxml";
+        internal const string NAACCR_NAMESPACE = "http://naaccr.org/naaccrxml";
 
         public Dictionary<string, NAACCRItem> _dictionaryItems = new Dictionary<string, NAACCRItem>();
 
@@ -88,7 +88,7 @@ namespace XMLExchangePlus
     /// </summary>
     public class FlatToXmlConverter
     {
-        private const string NAACCR_NAMESPACE = "http://naaccr.org/naaccrxml";
+        private const string NAACCR_NAMESPACE = NAACCRDictionary.NAACCR_NAMESPACE;
 
         private NAACCRDictionary m_dictionary;
         private XmlWriter m_xmlWriter;
@@ -188,7 +188,7 @@ namespace XMLExchangePlus
 
         private void WriteItem(string sNaaccrId, string sValue)
         {
-            string sTrimmed = (sValue ?? "").Trim();
+            string sTrimmed = sValue.Trim();
             if (sTrimmed == "" && !WriteEmptyElement)
             {
                 return;

@@ -11,10 +11,9 @@ namespace nconv21.Tests
 
         private static string UserDictionary(string sVersion, string sItemDefs)
         {
-            string sPath = WriteFile("user-" + sVersion + ".xml");
-            File.WriteAllText(sPath, "<NaaccrDictionary dictionaryUri=\"http://example.org/user-" + sVersion + ".xml\" naaccrVersion=\"" + sVersion +
-                                     "\" specificationVersion=\"1.4\" xmlns=\"http://naaccr.org/naaccrxml\"><ItemDefs>" + sItemDefs + "</ItemDefs></NaaccrDictionary>");
-            return sPath;
+            return WriteFile("user-" + sVersion + ".xml",
+                             "<NaaccrDictionary dictionaryUri=\"http://example.org/user-" + sVersion + ".xml\" naaccrVersion=\"" + sVersion +
+                             "\" specificationVersion=\"1.4\" xmlns=\"http://naaccr.org/naaccrxml\"><ItemDefs>" + sItemDefs + "</ItemDefs></NaaccrDictionary>");
         }
 
         [Fact]

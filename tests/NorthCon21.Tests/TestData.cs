@@ -67,8 +67,8 @@ namespace nconv21.Tests
         {
             foreach (string[] asItem in Items(sExpected))
             {
-                Assert.True(asItem[1] == naaccrBuffer21[int.Parse(asItem[0])].DataValue.Trim(),
-                            sExpected + ": item " + asItem[0] + " is '" + naaccrBuffer21[int.Parse(asItem[0])].DataValue + "'");
+                string sValue = naaccrBuffer21[int.Parse(asItem[0])].DataValue;
+                Assert.True(asItem[1] == sValue.Trim(), sExpected + ": item " + asItem[0] + " is '" + sValue + "'");
             }
         }
 
