@@ -91,6 +91,15 @@ namespace nconv21.Tests
             Assert.Equal(new[] { Record("", 'I') }, File.ReadAllLines(asSplitFiles[2]));
             Assert.Contains("The following input files have been created: " + asSplitFiles[0], sMessages);
 
+            // each split file counts its own records
+            int[] aiRecords = { 2, 1, 1 };
+            for (int i = 0; i < asSplitFiles.Length; i++)
+            {
+                string sRegistryType = "";
+                m_ncon.SetParameters(asSplitFiles[i], ref sRegistryType);
+                Assert.Equal(aiRecords[i], m_ncon.GetNumberOfRecordsFromBundle());
+            }
+
             // the split files are there now: keep in_A.txt, overwrite the others
             File.WriteAllText(asSplitFiles[0], "kept");
             Assert.True(VerifyData(sDataFile, out sMessages, DialogResult.Yes, DialogResult.No, DialogResult.Yes, DialogResult.Yes));

@@ -2230,6 +2230,7 @@ namespace nconv21
 
                     m_liSplitFileNames.Add(sRecordTypeFileName);
                     StreamWriter stWriter = new StreamWriter(sRecordTypeFileName);
+                    stWriter.NewLine = "\r\n";
                     foreach (string sRecord in item.Value)
                     {
                         stWriter.WriteLine(sRecord);
