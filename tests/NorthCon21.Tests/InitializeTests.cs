@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Xml.Linq;
 using Xunit;
 using static nconv21.Tests.TestData;
 
@@ -19,16 +20,20 @@ namespace nconv21.Tests
         [Fact]
         public void Initialize_LaysUserDefinedItemsOverTheBaseDictionaries()
         {
-            string sDataFile = WriteFile("in.txt", Record("9500=LOCAL"));
+            string sDataFile = WriteFile("in.txt", Record("9500=LOCAL 9501=FINAL"));
             string sXmlFile = sDataFile + ".xml";
 
             Assert.True(m_ncon.Initialize(Dictionary18, Dictionary21,
-                UserDictionary("180", "<ItemDef naaccrId=\"localCode\" naaccrNum=\"9500\" startColumn=\"2400\" length=\"5\" parentXmlElement=\"Tumor\"/>"),
-                UserDictionary("210", "<ItemDef naaccrId=\"localCode\" naaccrNum=\"9500\" length=\"5\" parentXmlElement=\"Tumor\"/>")));
+                UserDictionary("180", "<ItemDef naaccrId=\"localCode\" naaccrNum=\"9500\" startColumn=\"2400\" length=\"5\" parentXmlElement=\"Tumor\"/>" +
+                                      "<ItemDef naaccrId=\"localEnd\" naaccrNum=\"9501\" startColumn=\"24190\" length=\"5\" parentXmlElement=\"Tumor\"/>"),
+                UserDictionary("210", "<ItemDef naaccrId=\"localCode\" naaccrNum=\"9500\" length=\"5\" parentXmlElement=\"Tumor\"/>" +
+                                      "<ItemDef naaccrId=\"localEnd\" naaccrNum=\"9501\" length=\"5\" parentXmlElement=\"Tumor\"/>")));
             int iRecordsConverted = 0;
             m_ncon.ConvertTo21(sDataFile, n => { }, ref iRecordsConverted, sXmlFile);
 
-            Assert.Equal("LOCAL", Item(Assert.Single(Patients(sXmlFile)).Element(N + "Tumor"), "localCode"));
+            XElement xmlTumor = Assert.Single(Patients(sXmlFile)).Element(N + "Tumor");
+            Assert.Equal("LOCAL", Item(xmlTumor, "localCode"));
+            Assert.Equal("FINAL", Item(xmlTumor, "localEnd")); // ends in the record's last column
         }
 
         [Fact]

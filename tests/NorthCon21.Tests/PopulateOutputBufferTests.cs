@@ -28,6 +28,8 @@ namespace nconv21.Tests
         public void PopulateOutputBuffer_ConvertsARecordAfterInitializeForRecordConversion()
         {
             AssertConverts("400=C509 522=8500 2390=SMITH", "20=00000001 390=20190315 400=C509 522=8500 2232=SMITH 2390=");
+            // a type I record ends before item 2390: nothing is carried over from the record before
+            AssertItems("2232=", m_ncon.PopulateOutputBuffer(Record("", 'I')));
         }
 
         [Theory]

@@ -517,9 +517,13 @@ namespace nconv21
                 {
                     try
                     {
-                        if ((item.Value.ColumnStart + item.Value.Length)  < flatBuffer.Length)
+                        if ((item.Value.ColumnStart - 1 + item.Value.Length) <= flatBuffer.Length)
                         {
                             m_naaccrDataBuffer18[item.Value.ItemNumber].DataValue = flatBuffer.Substring(item.Value.ColumnStart - 1, item.Value.Length);
+                        }
+                        else
+                        {
+                            m_naaccrDataBuffer18[item.Value.ItemNumber].DataValue = "";
                         }
                         
                     }
