@@ -230,20 +230,20 @@ namespace nconv21
                             _fileWriter.NAACCRVersion = "210";//we are writing this file out in version 2.1
                             _fileWriter.StartDocument(sFullOutputFileName);
                         }
-                        Dictionary<int, NAACCRItem> naaccrScreenArray = PopulateOutputBuffer(sRecord);
+                        Dictionary<int, NAACCRItem> naaccrDataBuffer21 = PopulateOutputBuffer(sRecord);
                         callback(this);
                         if (bGrouped)
                         {
                             if (bNewPatient)
                             {
-                                _fileWriter.WritePatient(naaccrScreenArray);
+                                _fileWriter.WritePatient(naaccrDataBuffer21);
                             }
-                            _fileWriter.WriteTumor(naaccrScreenArray);
+                            _fileWriter.WriteTumor(naaccrDataBuffer21);
                         }
                         else
                         {
-                            _fileWriter.WritePatient(naaccrScreenArray);
-                            _fileWriter.WriteTumor(naaccrScreenArray);
+                            _fileWriter.WritePatient(naaccrDataBuffer21);
+                            _fileWriter.WriteTumor(naaccrDataBuffer21);
                         }
                     }
                     catch (Exception ex)
@@ -431,13 +431,13 @@ namespace nconv21
                     else
                     {
 
-                        DialogResult yes = MessageBox.Show(
+                        DialogResult result = MessageBox.Show(
                             "Warning: Inconsistencies detected in file: " + strIssues + "Do you want to divide your file into separate files with the same format? ",
                             "Inconsistent File",
                             MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk);
                
 
-                        if (yes == DialogResult.Yes)
+                        if (result == DialogResult.Yes)
                         {
                             BreakFileIntoLikeRecordTypes(sDataFile);
                         }
@@ -602,27 +602,27 @@ namespace nconv21
                         m_naaccrDataBuffer21[772].DataValue = sEODPrimaryTumor_V18;
                     }
 
-                    string AJCC_ID_V20 = "";
+                    string sAJCC_ID_V18 = "";
                     if (m_naaccrDataBuffer18[772].DataValue.Trim() != "")
                     {
-                        AJCC_ID_V20 = m_naaccrDataBuffer18[995].DataValue;
+                        sAJCC_ID_V18 = m_naaccrDataBuffer18[995].DataValue;
                         if (EOD_Primary_Tumor_Corpus_Carcinoma_Carcinosarcoma_A(m_naaccrDataBuffer18,
-                                                                               ref AJCC_ID_V20))
+                                                                               ref sAJCC_ID_V18))
                         {
-                            m_naaccrDataBuffer21[995].DataValue = AJCC_ID_V20;
+                            m_naaccrDataBuffer21[995].DataValue = sAJCC_ID_V18;
                         }
 
                     }
-                    string sTNM_Edition_V21_1 = "";
-                    string AJCC_ID_V21 = EOD_Primary_Tumor_Corpus_Carcinoma_Carcinosarcoma_B(iDxYear,
-                                                                                     m_naaccrDataBuffer18,
-                                                                                     ref AJCC_ID_V20,
-                                                                                     ref sTNM_Edition_V21_1);
-                    if (AJCC_ID_V21 == "AJCC")
+                    string sTNM_Edition_V21 = "";
+                    string sTNMCaseEnhanced = EOD_Primary_Tumor_Corpus_Carcinoma_Carcinosarcoma_B(iDxYear,
+                                                                                          m_naaccrDataBuffer18,
+                                                                                          ref sAJCC_ID_V18,
+                                                                                          ref sTNM_Edition_V21);
+                    if (sTNMCaseEnhanced == "AJCC")
                     {
-                        m_naaccrDataBuffer21[995].DataValue = AJCC_ID_V20;
+                        m_naaccrDataBuffer21[995].DataValue = sAJCC_ID_V18;
                     }
-                    if (AJCC_ID_V21.IndexOf("TNM") > -1)
+                    if (sTNMCaseEnhanced.IndexOf("TNM") > -1)
                     {
                         //To TNM11 - reset all pathological TNM staging to unstaged
                         m_naaccrDataBuffer21[1001].DataValue = " ";
@@ -644,10 +644,10 @@ namespace nconv21
                         m_naaccrDataBuffer21[1035].DataValue = " ";
                         m_naaccrDataBuffer21[1036].DataValue = " ";
                         //To TNM11 - set the is edition to indicate that this edition is not AJCC
-                        m_naaccrDataBuffer21[1060].DataValue = sTNM_Edition_V21_1;
-                        if (AJCC_ID_V21 == "AJCC,TNM")
+                        m_naaccrDataBuffer21[1060].DataValue = sTNM_Edition_V21;
+                        if (sTNMCaseEnhanced == "AJCC,TNM")
                         {
-                            m_naaccrDataBuffer21[995].DataValue = AJCC_ID_V20;
+                            m_naaccrDataBuffer21[995].DataValue = sAJCC_ID_V18;
                         }
                     }
 
@@ -655,15 +655,15 @@ namespace nconv21
 
                     if (m_naaccrDataBuffer18[772].DataValue.Trim() != "")
                     {
-                        AJCC_ID_V20 = m_naaccrDataBuffer18[995].DataValue;
+                        sAJCC_ID_V18 = m_naaccrDataBuffer18[995].DataValue;
                         sEODPrimaryTumor_V21 = m_naaccrDataBuffer18[772].DataValue;
                         if(EOD_Primary_Tumor_Ovary(m_naaccrDataBuffer18[3800].DataValue,
                                                   m_naaccrDataBuffer18[522].DataValue,
                                                   m_naaccrDataBuffer18[523].DataValue,
-                                                  ref AJCC_ID_V20,
+                                                  ref sAJCC_ID_V18,
                                                   ref sEODPrimaryTumor_V21))
                         {
-                            m_naaccrDataBuffer21[995].DataValue = AJCC_ID_V20;
+                            m_naaccrDataBuffer21[995].DataValue = sAJCC_ID_V18;
                             m_naaccrDataBuffer21[772].DataValue = sEODPrimaryTumor_V21;
                         }
                         
@@ -672,24 +672,24 @@ namespace nconv21
                     //Fallopian tube here
                     if (m_naaccrDataBuffer18[772].DataValue.Trim() != "")
                     {
-                        AJCC_ID_V20 = m_naaccrDataBuffer18[995].DataValue;
+                        sAJCC_ID_V18 = m_naaccrDataBuffer18[995].DataValue;
                         if (EOD_Primary_Tumor_Fallopian_Tubes(m_naaccrDataBuffer18,
-                                                             ref AJCC_ID_V20))
+                                                             ref sAJCC_ID_V18))
                         {
-                            m_naaccrDataBuffer21[995].DataValue = AJCC_ID_V20;
+                            m_naaccrDataBuffer21[995].DataValue = sAJCC_ID_V18;
                         }
                     }
 
-                    sTNM_Edition_V21_1 = "";
-                    AJCC_ID_V21 = TNM_Edition_AJCC_Staging_Ovary_Fallopian_Tube(iDxYear,
-                                                                               m_naaccrDataBuffer18,
-                                                                               ref AJCC_ID_V20,
-                                                                               ref sTNM_Edition_V21_1);
-                    if (AJCC_ID_V21 == "AJCC")
+                    sTNM_Edition_V21 = "";
+                    sTNMCaseEnhanced = TNM_Edition_AJCC_Staging_Ovary_Fallopian_Tube(iDxYear,
+                                                                                    m_naaccrDataBuffer18,
+                                                                                    ref sAJCC_ID_V18,
+                                                                                    ref sTNM_Edition_V21);
+                    if (sTNMCaseEnhanced == "AJCC")
                     {
-                        m_naaccrDataBuffer21[995].DataValue = AJCC_ID_V20;
+                        m_naaccrDataBuffer21[995].DataValue = sAJCC_ID_V18;
                     }
-                    if (AJCC_ID_V21.IndexOf("TNM") > -1)
+                    if (sTNMCaseEnhanced.IndexOf("TNM") > -1)
                     {
                         //To TNM11 - reset all pathological TNM staging to unstaged
                         m_naaccrDataBuffer21[1001].DataValue = " ";
@@ -711,54 +711,54 @@ namespace nconv21
                         m_naaccrDataBuffer21[1035].DataValue = " ";
                         m_naaccrDataBuffer21[1036].DataValue = " ";
                         //To TNM11 - set the is edition to indicate that this edition is not AJCC
-                        m_naaccrDataBuffer21[1060].DataValue = sTNM_Edition_V21_1;
-                        if (AJCC_ID_V21 == "AJCC,TNM")
+                        m_naaccrDataBuffer21[1060].DataValue = sTNM_Edition_V21;
+                        if (sTNMCaseEnhanced == "AJCC,TNM")
                         {
-                            m_naaccrDataBuffer21[995].DataValue = AJCC_ID_V20;
+                            m_naaccrDataBuffer21[995].DataValue = sAJCC_ID_V18;
                         }
                     }
 
-                    string sHistology_V18 = m_naaccrDataBuffer18[772].DataValue;
+                    sEODPrimaryTumor_V18 = m_naaccrDataBuffer18[772].DataValue;
                     string sHistology_V21 = m_naaccrDataBuffer18[522].DataValue;
                     if (EOD_Primary_Tumor_Plasma_Cell_Disorders(m_naaccrDataBuffer18,
-                                                               ref sHistology_V18,
+                                                               ref sEODPrimaryTumor_V18,
                                                                ref sHistology_V21))
                     {
-                        m_naaccrDataBuffer21[772].DataValue = sHistology_V18;
+                        m_naaccrDataBuffer21[772].DataValue = sEODPrimaryTumor_V18;
                         m_naaccrDataBuffer21[522].DataValue = sHistology_V21;
                     }
 
-                    sEODPrimaryTumor_V18 = m_naaccrDataBuffer18[774].DataValue;
-                    string sEODRegional_V21 = m_naaccrDataBuffer18[3926].DataValue;
+                    string sEODRegionalNodes_V18 = m_naaccrDataBuffer18[774].DataValue;
+                    string sSchemaDiscriminator1_V18 = m_naaccrDataBuffer18[3926].DataValue;
                     if (EOD_Regional_Nodes_Cervical_Primary_Head(m_naaccrDataBuffer18,
-                                                                ref sEODPrimaryTumor_V18,
-                                                                ref sEODRegional_V21))
+                                                                ref sEODRegionalNodes_V18,
+                                                                ref sSchemaDiscriminator1_V18))
                     {
-                        m_naaccrDataBuffer21[774].DataValue = sEODPrimaryTumor_V18;
-                        m_naaccrDataBuffer21[3926].DataValue = sEODRegional_V21;
+                        m_naaccrDataBuffer21[774].DataValue = sEODRegionalNodes_V18;
+                        m_naaccrDataBuffer21[3926].DataValue = sSchemaDiscriminator1_V18;
                     }
                        
-                    sEODPrimaryTumor_V18 = m_naaccrDataBuffer18[774].DataValue;
+                    sEODRegionalNodes_V18 = m_naaccrDataBuffer18[774].DataValue;
                     if (EOD_Regional_Nodes_Melanoma_Iris(m_naaccrDataBuffer18,
-                                                        ref sEODPrimaryTumor_V18))
+                                                        ref sEODRegionalNodes_V18))
                     {
-                        m_naaccrDataBuffer21[774].DataValue = sEODPrimaryTumor_V18;
+                        m_naaccrDataBuffer21[774].DataValue = sEODRegionalNodes_V18;
                     }
                         
-                    sEODPrimaryTumor_V18 = m_naaccrDataBuffer18[774].DataValue;
+                    sEODRegionalNodes_V18 = m_naaccrDataBuffer18[774].DataValue;
                     if (EOD_Regional_Melanoma_Choroid_Ciliary_Body(m_naaccrDataBuffer18[3800].DataValue,
                                                                   m_naaccrDataBuffer18[774].DataValue,
-                                                                  ref sEODPrimaryTumor_V18))
+                                                                  ref sEODRegionalNodes_V18))
                     {
-                        m_naaccrDataBuffer21[774].DataValue = sEODPrimaryTumor_V18;
+                        m_naaccrDataBuffer21[774].DataValue = sEODRegionalNodes_V18;
                     }
                         
-                    sEODPrimaryTumor_V18 = m_naaccrDataBuffer18[776].DataValue;
+                    string sEODMets_V18 = m_naaccrDataBuffer18[776].DataValue;
                     if (EOD_Mets_NET_Stomach(m_naaccrDataBuffer18[3800].DataValue,
                                             m_naaccrDataBuffer18[776].DataValue,
-                                            ref sEODPrimaryTumor_V18))
+                                            ref sEODMets_V18))
                     {
-                        m_naaccrDataBuffer21[776].DataValue = sEODPrimaryTumor_V18;
+                        m_naaccrDataBuffer21[776].DataValue = sEODMets_V18;
                     }
 
                     string sVisceral_Parietal_V18 = m_naaccrDataBuffer18[3937].DataValue;
@@ -821,17 +821,17 @@ namespace nconv21
                     }
 
 
-                    sTNM_Edition_V21_1 = ""; 
-                    AJCC_ID_V20 = "";
-                    AJCC_ID_V21 = TNM_Edition_AJCC_Staging_Paget_Disease_Breast_Behavior_In_Situ(iDxYear,
-                                                                                                m_naaccrDataBuffer18,
-                                                                                                ref AJCC_ID_V20,
-                                                                                                ref sTNM_Edition_V21_1);
-                    if (AJCC_ID_V21 == "AJCC")
+                    sTNM_Edition_V21 = ""; 
+                    sAJCC_ID_V18 = "";
+                    sTNMCaseEnhanced = TNM_Edition_AJCC_Staging_Paget_Disease_Breast_Behavior_In_Situ(iDxYear,
+                                                                                                     m_naaccrDataBuffer18,
+                                                                                                     ref sAJCC_ID_V18,
+                                                                                                     ref sTNM_Edition_V21);
+                    if (sTNMCaseEnhanced == "AJCC")
                     {
-                        m_naaccrDataBuffer21[995].DataValue = AJCC_ID_V20;
+                        m_naaccrDataBuffer21[995].DataValue = sAJCC_ID_V18;
                     }
-                    if (AJCC_ID_V21.IndexOf("TNM") > -1)
+                    if (sTNMCaseEnhanced.IndexOf("TNM") > -1)
                     {
                         //To TNM11 - reset all pathological TNM staging to unstaged
                         m_naaccrDataBuffer21[1001].DataValue = " ";
@@ -853,10 +853,10 @@ namespace nconv21
                         m_naaccrDataBuffer21[1035].DataValue = " ";
                         m_naaccrDataBuffer21[1036].DataValue = " ";
                         //To TNM11 - set the is edition to indicate that this edition is not AJCC
-                        m_naaccrDataBuffer21[1060].DataValue = sTNM_Edition_V21_1;
-                        if (AJCC_ID_V21 == "AJCC,TNM")
+                        m_naaccrDataBuffer21[1060].DataValue = sTNM_Edition_V21;
+                        if (sTNMCaseEnhanced == "AJCC,TNM")
                         {
-                            m_naaccrDataBuffer21[995].DataValue = AJCC_ID_V20;
+                            m_naaccrDataBuffer21[995].DataValue = sAJCC_ID_V18;
                         }
                     }
 
@@ -891,12 +891,12 @@ namespace nconv21
 
 
                 // 12.0 and declaration: Conversion of Version 2018 Cases to Version 2021 Format, “Surgery Utilization Pattern Changes”, dated August 2020.
-                string Reason_For_No_Radiation_V18 = m_naaccrDataBuffer18[1506].DataValue;
+                string PhaseI_Radiation_Treatment_Modality_V18 = m_naaccrDataBuffer18[1506].DataValue;
                 if (Phase1_Radiation_Treatment_Modality(m_naaccrDataBuffer18[1506].DataValue,
-                                                                    ref Reason_For_No_Radiation_V18,
+                                                                    ref PhaseI_Radiation_Treatment_Modality_V18,
                                                                     m_naaccrDataBuffer18[1430].DataValue))
                 {
-                    m_naaccrDataBuffer21[1506].DataValue = Reason_For_No_Radiation_V18;
+                    m_naaccrDataBuffer21[1506].DataValue = PhaseI_Radiation_Treatment_Modality_V18;
                 }
 
                 return m_naaccrDataBuffer21;
@@ -917,10 +917,10 @@ namespace nconv21
             {
                 string sOutputFileName = Path.GetFileName(sDataFile);
 
-                int xmlPos = sOutputFileName.IndexOf(".");
-                if (xmlPos > -1)
+                int iExtensionPos = sOutputFileName.IndexOf(".");
+                if (iExtensionPos > -1)
                 {
-                    sOutputFileName = sOutputFileName.Substring(0, xmlPos);
+                    sOutputFileName = sOutputFileName.Substring(0, iExtensionPos);
                 }
 
                 return sOutputFileName;
@@ -1270,7 +1270,7 @@ namespace nconv21
                                                                          ref string sAJCC_ID_V21,
                                                                          ref string sTNM_Edition_V21)
         {
-            string bTNMCaseEnhanced = "";
+            string sTNMCaseEnhanced = "";
             try
             {
                 string sPrimarySite = naaccrDataBuffer18[400].DataValue;
@@ -1291,7 +1291,7 @@ namespace nconv21
                             if (sAJCCID.Trim() == "XX")
                             {
                                 sAJCC_ID_V21 = "53";
-                                bTNMCaseEnhanced = "AJCC";
+                                sTNMCaseEnhanced = "AJCC";
                             }
                             if (sEdition.Trim() != "" && sEdition.Trim() != "00")
                             {
@@ -1304,12 +1304,12 @@ namespace nconv21
 
                                 // Setting TNM edition
                                 sTNM_Edition_V21 = "08";
-                                bTNMCaseEnhanced = bTNMCaseEnhanced + ",TNM";
+                                sTNMCaseEnhanced = sTNMCaseEnhanced + ",TNM";
                             }
                         }
                     }
                 }
-                return bTNMCaseEnhanced;
+                return sTNMCaseEnhanced;
             }
             catch (Exception ex)
             {
@@ -1424,7 +1424,7 @@ namespace nconv21
                                                                    ref string sAJCC_ID_V21,
                                                                    ref string sTNM_Edition_V21)
         {
-            string bTNMCaseEnhanced = "";
+            string sTNMCaseEnhanced = "";
            
             try
             {
@@ -1445,7 +1445,7 @@ namespace nconv21
                             if (sAJCCID.Trim() == "XX")
                             {
                                 sAJCC_ID_V21 = "55";
-                                bTNMCaseEnhanced = "AJCC";
+                                sTNMCaseEnhanced = "AJCC";
                             }
                             if (sEdition.Trim() != "" && sEdition.Trim() != "00")
                             {
@@ -1458,12 +1458,12 @@ namespace nconv21
 
                                 // Setting TNM edition
                                 sTNM_Edition_V21 = "08";
-                                bTNMCaseEnhanced = bTNMCaseEnhanced + ",TNM";
+                                sTNMCaseEnhanced = sTNMCaseEnhanced + ",TNM";
                             }
                         }
                     }
                 }
-                return bTNMCaseEnhanced;
+                return sTNMCaseEnhanced;
             }
             catch (Exception ex)
             {
@@ -1929,7 +1929,7 @@ namespace nconv21
                                                                                     ref string sAJCC_ID_V21,
                                                                                     ref string sTNM_Edition_V21)
         {
-            string bTNMCaseEnhanced = "";
+            string sTNMCaseEnhanced = "";
             try
             {
                 string sPrimarySite = naaccrDataBuffer18[400].DataValue;
@@ -1947,7 +1947,7 @@ namespace nconv21
                             if (sAJCCID.Trim() == "XX")
                             {
                                 sAJCC_ID_V21 = "48.1";
-                                bTNMCaseEnhanced = "AJCC";
+                                sTNMCaseEnhanced = "AJCC";
                             }
                             if (sEdition.Trim() != "" && sEdition.Trim() != "00")
                             {
@@ -1960,13 +1960,13 @@ namespace nconv21
 
                                 // Setting TNM edition
                                 sTNM_Edition_V21 = "08";
-                                bTNMCaseEnhanced = bTNMCaseEnhanced + ",TNM";
+                                sTNMCaseEnhanced = sTNMCaseEnhanced + ",TNM";
                             }
                         }
                     }
                 }
 
-                return bTNMCaseEnhanced;
+                return sTNMCaseEnhanced;
             }
             catch (Exception ex)
             {
@@ -2004,44 +2004,44 @@ namespace nconv21
                 string strAJCCCurrent = m_tnm9.GetAJCCVersion();
                 string strStagingSEER = m_tnm9.GetSEERVersion();
 
-                bool bTNMCaseEnhanced = false;
+                bool bVersionsSet = false;
                 if (iDxYear >= 2018 && iDxYear <= 2020)
                 {
                     s2117 = strStagingSEER;
-                    bTNMCaseEnhanced = true;
+                    bVersionsSet = true;
                 }
 
                 if (iDxYear >= 2018 && iDxYear <= 2020)
                 {
                     s2118 = "1.99";
-                    bTNMCaseEnhanced = true;
+                    bVersionsSet = true;
                 }
 
                 if (iDxYear >= 2018 && iDxYear <= 2020)
                 {
                     s2156 = strAJCCCurrent;
-                    bTNMCaseEnhanced = true;
+                    bVersionsSet = true;
                 }
 
                 if (iDxYear >= 2018 && iDxYear <= 2020)
                 {
                     s2157 = "08.XX.XX";
-                    bTNMCaseEnhanced = true;
+                    bVersionsSet = true;
                 }
 
                 if (iDxYear >= 2018 && iDxYear <= 2020)
                 {
                     s2158 = strTNMVersion;
-                    bTNMCaseEnhanced = true;
+                    bVersionsSet = true;
                 }
 
                 if (iDxYear >= 2018 && iDxYear <= 2020)
                 {
                     s2159 = "08.XX.XX.XXXX";
-                    bTNMCaseEnhanced = true;
+                    bVersionsSet = true;
                 }
 
-                return bTNMCaseEnhanced;
+                return bVersionsSet;
             }
             catch(Exception ex)
             {
@@ -2215,10 +2215,10 @@ namespace nconv21
                 foreach(KeyValuePair<string,List<string>> item in recordTypeRecords)
                 {
                     string sOutputFileName = Path.GetFileName(sDataFile);
-                    int xmlPos = sOutputFileName.IndexOf(".");
-                    if (xmlPos > -1)
+                    int iExtensionPos = sOutputFileName.IndexOf(".");
+                    if (iExtensionPos > -1)
                     {
-                        sOutputFileName = sOutputFileName.Substring(0, xmlPos);
+                        sOutputFileName = sOutputFileName.Substring(0, iExtensionPos);
                     }
                     string sFilePath = Path.GetDirectoryName(sDataFile);
                     string sRecordTypeFileName = Path.Combine(sFilePath, sOutputFileName + "_" + item.Key + Path.GetExtension(sDataFile));
@@ -2389,13 +2389,13 @@ namespace nconv21
                 {
                     if (!bMixedRecordType)
                     {
-                        DialogResult yes = MessageBox.Show(
+                        DialogResult result = MessageBox.Show(
                              "Warning: Inconsistencies detected in file:\n" + strIssues + " Do you want to continue?",
                              "Inconsistent File",
                              MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk);
 
 
-                        if (yes == DialogResult.No)
+                        if (result == DialogResult.No)
                             return false;
                     }
                     else
