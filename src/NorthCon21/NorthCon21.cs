@@ -31,7 +31,6 @@ namespace nconv21
         private string m_sVersion = "";
         private string m_sRegistryType = "";
         private string m_sRecordType = "";
-        private string m_sDefaultdir = "";
 
         private TNM9_Stage m_tnm9 = new TNM9_Stage();
 
@@ -369,7 +368,6 @@ namespace nconv21
                 char chRecordField = ' ';
                 int lengthOfFirstRecord = 0;
                 stReader = new StreamReader(sDataFile);
-                FileInfo fi = new FileInfo(sDataFile);
 
 
                 StringBuilder issues = new StringBuilder();
@@ -527,7 +525,7 @@ namespace nconv21
                         }
                         
                     }
-                    catch(Exception ex) 
+                    catch(Exception) 
                     {
                     }
                 }
@@ -2134,41 +2132,29 @@ namespace nconv21
             try
             {
 
-                string sPatientID = naaccrDataBuffer18[20].DataValue;// Patient ID
-                manRevItem.sPatientID = sPatientID;
+                manRevItem.sPatientID = naaccrDataBuffer18[20].DataValue;// Patient ID
 
-                string sSequenceNumberCentral = naaccrDataBuffer18[380].DataValue;// Sequence Number-Central
-                manRevItem.sSequenceNumberCentral = sSequenceNumberCentral;
+                manRevItem.sSequenceNumberCentral = naaccrDataBuffer18[380].DataValue;// Sequence Number-Central
 
-                string sReportingFacility = naaccrDataBuffer18[540].DataValue;// Reporting Facility
-                manRevItem.sReportingFacility = sReportingFacility;
+                manRevItem.sReportingFacility = naaccrDataBuffer18[540].DataValue;// Reporting Facility
 
-                string sAccessionNumberHosp = naaccrDataBuffer18[550].DataValue;// Accession Number-Hosp
-                manRevItem.sAccessionNumberHosp = sAccessionNumberHosp;
+                manRevItem.sAccessionNumberHosp = naaccrDataBuffer18[550].DataValue;// Accession Number-Hosp
 
-                string sSequenceNumberHospital = naaccrDataBuffer18[560].DataValue;// Sequence Number-Hospital
-                manRevItem.sSequenceNumberHospital = sSequenceNumberHospital;
+                manRevItem.sSequenceNumberHospital = naaccrDataBuffer18[560].DataValue;// Sequence Number-Hospital
 
-                string sSchemaID = naaccrDataBuffer18[3800].DataValue;// SSDI Schema ID
-                manRevItem.sSchemaID = sSchemaID;
+                manRevItem.sSchemaID = naaccrDataBuffer18[3800].DataValue;// SSDI Schema ID
 
-                string sAJCCID = naaccrDataBuffer18[995].DataValue;// AJCC ID
-                manRevItem.sAJCCID = sAJCCID;
+                manRevItem.sAJCCID = naaccrDataBuffer18[995].DataValue;// AJCC ID
 
-                string sPrimarySite = naaccrDataBuffer18[400].DataValue;// Primary Site
-                manRevItem.sPrimarySite = sPrimarySite;
+                manRevItem.sPrimarySite = naaccrDataBuffer18[400].DataValue;// Primary Site
 
-                string sHistology = naaccrDataBuffer18[522].DataValue;// Histology
-                manRevItem.sHistology = sHistology;
+                manRevItem.sHistology = naaccrDataBuffer18[522].DataValue;// Histology
  
-                string sBehavior = naaccrDataBuffer18[523].DataValue;// Behavior Code ICDO3
-                manRevItem.sBehavior = sBehavior;
+                manRevItem.sBehavior = naaccrDataBuffer18[523].DataValue;// Behavior Code ICDO3
  
-                string sEODPrimaryTumor = naaccrDataBuffer18[772].DataValue;// EOD Primary Tumor
-                manRevItem.sEODPrimaryTumor = sEODPrimaryTumor;
+                manRevItem.sEODPrimaryTumor = naaccrDataBuffer18[772].DataValue;// EOD Primary Tumor
  
-                string sEODRegionalNodes = naaccrDataBuffer18[774].DataValue;// EOD Regional Nodes
-                manRevItem.sEODRegionalNodes = sEODRegionalNodes;
+                manRevItem.sEODRegionalNodes = naaccrDataBuffer18[774].DataValue;// EOD Regional Nodes
 
                 manRevItem.sSectionNumber = "";
                 manRevItem.sTitle = "";
@@ -2206,9 +2192,7 @@ namespace nconv21
                     }
                     else
                     {
-                        List<string> liRecord = recordTypeRecords[sRecordType];
-                        liRecord.Add(sRecord);
-                        recordTypeRecords[sRecordType] = liRecord;
+                        recordTypeRecords[sRecordType].Add(sRecord);
                     }
                 }
                 stReader.Close();
@@ -2242,14 +2226,9 @@ namespace nconv21
                     stWriter.Close();
                 }
                 string sFileNames = "";
-                bool bFirst = true;
 
                 foreach (string sFileName in m_liSplitFileNames)
                 {
-                    if (bFirst == true)
-                    { 
-                        bFirst=false;
-                    }
                     sFileNames = sFileNames + sFileName + "; ";
                 }
 
@@ -2334,7 +2313,6 @@ namespace nconv21
                 char chRecordField = ' ';
                 int lengthOfFirstRecord = 0;
                 stReader = new StreamReader(sDataFile);
-                FileInfo fi = new FileInfo(sDataFile);
 
 
                 StringBuilder issues = new StringBuilder();
