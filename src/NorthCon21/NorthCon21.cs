@@ -1523,11 +1523,11 @@ namespace nconv21
         /// Description (error message):   Schema Discriminator 1 set to 1; review Primary Site and all staging data items.
         /// </summary>
         /// <param name="naaccrDataBuffer18"></param>
-        /// <param name="sEODRegionalNodes_21"></param>
+        /// <param name="sEODRegionalNodes_V21"></param>
         /// <param name="sSchemaDiscriminator1_V21"></param>
         /// <returns></returns>
         private bool EOD_Regional_Nodes_Cervical_Primary_Head(Dictionary<int, NAACCRItem> naaccrDataBuffer18,
-                                                            ref string sEODRegionalNodes_21,
+                                                            ref string sEODRegionalNodes_V21,
                                                             ref string sSchemaDiscriminator1_V21)
         {
             bool bConverted = false;
